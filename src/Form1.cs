@@ -12,21 +12,27 @@ namespace WMESet
 
         private void buttonDisable_Click(object sender, EventArgs e)
         {
-            Program.SetIntelSmartSoundOED(false);
-            ShowResult("disabled");
+            SetDevice(false, "disabled");
         }
 
         private void buttonEnable_Click(object sender, EventArgs e)
         {
-            Program.SetIntelSmartSoundOED(true);
-            ShowResult("enabled");
+            SetDevice(true, "enabled");
         }
 
-        private void ShowResult(string action)
+        private void SetDevice(Boolean bIsEnable, string action)
         {
-            labelResult.Text = Program.isstExist
-                ? "Intel Smart Sound Technology OED " + action + "."
-                : "No Intel Smart Sound Technology OED device was found.";
+            try
+            {
+                Program.SetIntelSmartSoundOED(bIsEnable);
+                labelResult.Text = Program.isstExist
+                    ? "Intel Smart Sound Technology OED " + action + "."
+                    : "No Intel Smart Sound Technology OED device was found.";
+            }
+            catch (ApplicationException ex)
+            {
+                labelResult.Text = ex.Message;
+            }
         }
     }
 }

@@ -205,9 +205,9 @@ namespace WMESet
         }
 
         /// <summary>
-        /// Reads one registry property of a device as UTF-16 text into a fixed 512-byte buffer,
-        /// which holds 256 characters. Returns null when the device has no such property. Throws
-        /// through CheckError for any other nonzero last error.
+        /// Reads one registry property of a device as UTF-16 text into a 512-byte buffer, grown to
+        /// the size the call asks for when the value is longer. Returns null when the device has
+        /// no such property. Throws through CheckError for any other nonzero last error.
         /// </summary>
         private static string GetStringPropertyForDevice(IntPtr info, SP_DEVINFO_DATA devdata, uint propId)
         {
@@ -218,8 +218,15 @@ namespace WMESet
                 uint dataSize = 512;
                 dataBuffer = Marshal.AllocHGlobal((int)dataSize);
                 uint outsize = 0;
-                SetupDiGetDeviceRegistryPropertyW(info, ref devdata,
-                    propId, out proptype, dataBuffer, dataSize, ref outsize);
+                if (!SetupDiGetDeviceRegistryPropertyW(info, ref devdata,
+                    propId, out proptype, dataBuffer, dataSize, ref outsize) && outsize > dataSize)
+                {
+                    // A longer value fails the call and reports the size it needs: read it again.
+                    dataSize = outsize;
+                    dataBuffer = Marshal.ReAllocHGlobal(dataBuffer, (IntPtr)dataSize);
+                    SetupDiGetDeviceRegistryPropertyW(info, ref devdata,
+                        propId, out proptype, dataBuffer, dataSize, ref outsize);
+                }
                 // Only the byte count reported by the call is copied. A multi-string value keeps
                 // its embedded nulls, so Contains still sees every entry.
                 byte[] bytes = new byte[outsize];
@@ -320,9 +327,9 @@ namespace WMESet
             
             catch (Exception ex)
             {
-                // Any exception, including one from CheckError, ends the whole pass without
-                // telling the caller. Devices after the failing one are not visited.
-                return;
+                // Any exception, including one from CheckError, ends the whole pass and reaches
+                // the caller. Devices after the failing one are not visited.
+                throw;
             }
             finally
             {

@@ -117,12 +117,12 @@ namespace WMESet.Tests
         }
 
         [Fact]
-        public void AnUnreadableTreeEndsThePassQuietly()
+        public void AnUnreadableTreeIsReportedToTheCaller()
         {
             Run(() =>
             {
                 Environment.SetEnvironmentVariable("DEVICES_FILE", file + ".missing");
-                Program.SetIntelSmartSoundOED(true);
+                Assert.Throws<ApplicationException>(() => Program.SetIntelSmartSoundOED(true));
             });
             Assert.False(Program.isstExist);
         }
