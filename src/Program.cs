@@ -269,7 +269,7 @@ namespace WMESet
                 CheckError("SetupDiGetClassDevs");
 
                 uint i = 0;
-                string strPath;
+                string hardwareIds;
 
                 SP_DEVINFO_DATA devdata = new SP_DEVINFO_DATA();
                 // cbSize must hold the managed size of SP_DEVINFO_DATA before
@@ -285,16 +285,16 @@ namespace WMESet
                     int err = Marshal.GetLastWin32Error();
                     if (err == ERROR_NO_MORE_ITEMS)
                         break;
-                    strPath = "";
+                    hardwareIds = "";
 
                     // Only devices in the System class are checked. Devices of other classes skip
                     // the property read entirely.
                     if (devdata.classGuid.Equals(SystemGuid))
                     {
-                        strPath = GetStringPropertyForDevice(info, devdata, 1);
+                        hardwareIds = GetStringPropertyForDevice(info, devdata, 1);
                         // Both checks lower-case the text, so the match ignores case, and both
                         // substrings must appear.
-                        if (strPath != null && strPath.ToLower().Contains("ven_8086") && strPath.ToLower().Contains("dev_0222"))
+                        if (hardwareIds != null && hardwareIds.ToLower().Contains("ven_8086") && hardwareIds.ToLower().Contains("dev_0222"))
                         {
                             isstExist = true;
                             Int32 DevState = 0;
