@@ -324,15 +324,10 @@ namespace WMESet
                     ++i;
                 }
             }
-            
-            catch (Exception ex)
+            finally
             {
                 // Any exception, including one from CheckError, ends the whole pass and reaches
                 // the caller. Devices after the failing one are not visited.
-                throw;
-            }
-            finally
-            {
                 // The device list is released whether the loop ends normally or by exception.
                 if (info != IntPtr.Zero)
                     SetupDiDestroyDeviceInfoList(info);
